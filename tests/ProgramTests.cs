@@ -173,7 +173,7 @@ namespace TRCCCAP.Uninstall.Tests
             Assert.Equal(0, Register());
             string trcc = Path.Combine(root, "TRCC");
             File.Copy("/bin/sleep", trcc);
-            using (Process app = Process.Start(trcc, "300"))
+            using (Process app = Process.Start(trcc, "30"))
             {
                 Assert.Equal(0, Run("/uninstall"));
 
