@@ -78,6 +78,16 @@ namespace TRCCCAP.Uninstall.Tests
             return Run("/register \"" + installDir + "\" \"" + dataDir + "\" \"" + shortcut + "\"");
         }
 
+        // Registers, then starts a copy of the bundle outside InstallDir as the stage-2 helper.
+        private int RunStage2(string paths)
+        {
+            Assert.Equal(0, Register());
+            string helper = Path.Combine(root, "helper.exe");
+            File.Copy(bundle, helper);
+            string output;
+            return Run(helper, "/uninstall2 " + paths, out output);
+        }
+
         private object GetValue(string name)
         {
             using (RegistryKey k = Registry.CurrentUser.OpenSubKey(UninstallKeyPath, false))
@@ -184,12 +194,7 @@ namespace TRCCCAP.Uninstall.Tests
         [Fact]
         public void Stage2RemovesEverything()
         {
-            Assert.Equal(0, Register());
-            string helper = Path.Combine(root, "helper.exe");
-            File.Copy(bundle, helper);
-
-            string output;
-            Assert.Equal(0, Run(helper, "/uninstall2 \"" + installDir + "\" \"" + dataDir + "\" \"" + shortcut + "\" \"" + exePath + "\"", out output));
+            Assert.Equal(0, RunStage2("\"" + installDir + "\" \"" + dataDir + "\" \"" + shortcut + "\" \"" + exePath + "\""));
 
             AssertAllRemoved();
         }
@@ -197,12 +202,7 @@ namespace TRCCCAP.Uninstall.Tests
         [Fact]
         public void Stage2TakesEmptyPathsFromRegistry()
         {
-            Assert.Equal(0, Register());
-            string helper = Path.Combine(root, "helper.exe");
-            File.Copy(bundle, helper);
-
-            string output;
-            Assert.Equal(0, Run(helper, "/uninstall2 \"\" \"\" \"\" \"" + exePath + "\"", out output));
+            Assert.Equal(0, RunStage2("\"\" \"\" \"\" \"" + exePath + "\""));
 
             AssertAllRemoved();
         }
