@@ -376,8 +376,10 @@ namespace TRCCCAP.Uninstall
                 return "\"\"";
             }
             // Embedded quotes are escaped as \" so the receiving process parses each value as a
-            // single argument.
-            return "\"" + value.Replace("\"", "\\\"") + "\"";
+            // single argument. Trailing backslashes are doubled so the last one does not escape the
+            // closing quote.
+            string trail = new string('\\', value.Length - value.TrimEnd('\\').Length);
+            return "\"" + value.Replace("\"", "\\\"") + trail + "\"";
         }
 
         private static void TryCloseProcesses(string[] names)
@@ -562,13 +564,15 @@ namespace TRCCCAP.Uninstall
                 try { filePath = Path.GetFullPath(filePath); } catch { }
 
                 // Retry a few times while we may still have a handle open (race right after exit)
-                string args = "/c start \"\" /b cmd.exe /c " +
-                              "for /l %%%%i in (1,1,60) do (" +
+                // The loop is quoted so the first cmd hands it whole to the second; on a command line
+                // its variable is %i, not %%i.
+                string args = "/c start \"\" /b cmd.exe /c \"" +
+                              "for /l %i in (1,1,60) do (" +
                               "attrib -r -s -h \"" + filePath + "\" >nul 2>nul & " +
                               "del /f /q \"" + filePath + "\" >nul 2>nul & " +
                               "if not exist \"" + filePath + "\" exit /b 0 & " +
                               "ping 127.0.0.1 -n 2 >nul" +
-                              ")";
+                              ")\"";
 
                 ProcessStartInfo psi = new ProcessStartInfo();
                 psi.FileName = "cmd.exe";

@@ -17,10 +17,10 @@ namespace TRCCCAP.Uninstall.Tests
         private readonly string root;
         private readonly string bundle;
         private readonly string stubs;
-        private readonly string installDir;
-        private readonly string dataDir;
+        private string installDir;
+        private string dataDir;
         private readonly string shortcut;
-        private readonly string exePath;
+        private string exePath;
 
         public ProgramTests()
         {
@@ -75,7 +75,8 @@ namespace TRCCCAP.Uninstall.Tests
 
         private int Register()
         {
-            return Run("/register \"" + installDir + "\" \"" + dataDir + "\" \"" + shortcut + "\"");
+            // Doubled backslashes reach the program as one; a trailing one then cannot escape the quote.
+            return Run("/register \"" + installDir.Replace("\\", "\\\\") + "\" \"" + dataDir.Replace("\\", "\\\\") + "\" \"" + shortcut + "\"");
         }
 
         // Registers, then starts a copy of the bundle outside InstallDir as the stage-2 helper.
@@ -166,9 +167,22 @@ namespace TRCCCAP.Uninstall.Tests
             Assert.Equal(app + ",0", GetValue("DisplayIcon"));
         }
 
-        [Fact]
-        public void UninstallRemovesEverything()
+        [Theory]
+        [InlineData("")]
+        [InlineData("\\")]
+        public void UninstallRemovesEverything(string end)
         {
+            // Folder paths ending in a backslash must reach the helper unchanged. Mono cannot
+            // start a program from a path that holds a backslash, so that uninstaller runs from root.
+            if (end.Length > 0)
+            {
+                Directory.Move(installDir, installDir + end);
+                Directory.Move(dataDir, dataDir + end);
+                installDir += end;
+                dataDir += end;
+                exePath = Path.Combine(root, "TRCCCAP.Uninstall.exe");
+                File.Copy(bundle, exePath);
+            }
             Assert.Equal(0, Register());
 
             Assert.Equal(0, Run("/uninstall"));
