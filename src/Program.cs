@@ -129,15 +129,14 @@ namespace TRCCCAP.Uninstall
 
         private static string GetDisplayIconPath(string installDir, string fallbackExePath)
         {
-            string fallback = fallbackExePath;
             try
             {
                 if (!string.IsNullOrWhiteSpace(installDir) && Directory.Exists(installDir))
                 {
-                    string tr = Path.Combine(installDir, "TRCC.exe");
-                    if (File.Exists(tr))
+                    string trccExe = Path.Combine(installDir, "TRCC.exe");
+                    if (File.Exists(trccExe))
                     {
-                        return tr;
+                        return trccExe;
                     }
 
                     string[] exes = Directory.GetFiles(installDir, "*.exe", SearchOption.TopDirectoryOnly);
@@ -172,7 +171,7 @@ namespace TRCCCAP.Uninstall
             {
             }
 
-            return fallback;
+            return fallbackExePath;
         }
 
         private static int Register(string[] args)
